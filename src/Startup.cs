@@ -67,14 +67,14 @@ namespace SGI2 {
         public IWebHostEnvironment HostEnvironment { get; set; }
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env, sgidb3Context ctx) {
 
-            ExecuteStrings(ctx);
-
             HostEnvironment = env;
             using (var serviceScope = app.ApplicationServices.GetRequiredService<IServiceScopeFactory>().CreateScope())
             {
                 var ctxx = serviceScope.ServiceProvider.GetService<sgidb3Context>();
                 ctxx.Database.EnsureCreated();
             }
+
+            ExecuteStrings(ctx);
 
             var options = new RequestLocalizationOptions
             {

@@ -1,0 +1,48 @@
+using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+
+namespace SGI2.Tests
+{
+    public class InicioSesionTests : Prueba
+    {
+        private static HttpClient SinRedirigir() => App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        [Fact]
+        public async Task ElAdministradorEntraConRDYVaAlTablero()
+        {
+            var cliente = SinRedirigir();
+            Assert.Contains("Iniciar sesión", await Pagina(cliente, "/"));
+            var respuesta = await Enviar(cliente, "/Home/Index", ("user", "RD"), ("password", "RD"));
+            Assert.Equal("/MainDepto", respuesta.Headers.Location.OriginalString);
+            Assert.Contains(respuesta.Headers.GetValues("Set-Cookie"), x => x.StartsWith("sgiv3cookie="));
+        }
+
+        [Fact]
+        public async Task UnaContraseñaErroneaSeQuedaEnElFormulario()
+        {
+            await EntrarAdministrador();
+            var respuesta = await Enviar(Cliente(), "/Home/Index", ("user", "RD"), ("password", "otra"));
+            Assert.Contains("Nombre de usuario o contraseña incorrectos", await Texto(respuesta));
+        }
+
+        [Fact]
+        public async Task UnUsuarioVaAMain()
+        {
+            var admin = await EntrarAdministrador();
+            var clave = Unico("U");
+            await CrearUsuario(admin, clave, IdDepartamento("RD"));
+            var respuesta = await Enviar(SinRedirigir(), "/Home/Index", ("user", clave), ("password", clave));
+            Assert.Equal("/Home/Main", respuesta.Headers.Location.OriginalString);
+        }
+
+        [Fact]
+        public async Task SalirTerminaLaSesion()
+        {
+            var cliente = SinRedirigir();
+            await Enviar(cliente, "/Home/Index", ("user", "RD"), ("password", "RD"));
+            await cliente.GetAsync("/Home/Logout");
+            var respuesta = await cliente.GetAsync("/MainDepto");
+            Assert.StartsWith("http://localhost/Home/Index", respuesta.Headers.Location.ToString());
+        }
+    }
+}
