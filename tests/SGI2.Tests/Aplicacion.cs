@@ -65,7 +65,7 @@ namespace SGI2.Tests
     public sealed class ServidorCorreo : IDisposable
     {
         private readonly Process proceso;
-        private readonly string carpeta = Directory.CreateTempSubdirectory("sgi2-correo-").FullName;
+        private readonly string carpeta = Path.Combine(Path.GetTempPath(), "sgi2-correo-" + Guid.NewGuid());
         public int Puerto { get; }
 
         public ServidorCorreo()
@@ -90,7 +90,7 @@ namespace SGI2.Tests
             throw new InvalidOperationException("aiosmtpd no arrancó");
         }
 
-        /// <summary>Each message received, headers as sent and the body decoded.</summary>
+        /// <summary>Each message received: its headers as sent, and its body decoded, HTML entities too.</summary>
         public List<string> Mensajes()
         {
             var nuevos = Path.Combine(carpeta, "new");
@@ -107,7 +107,7 @@ namespace SGI2.Tests
                 cuerpo = Encoding.UTF8.GetString(Convert.FromBase64String(cuerpo.Replace("\n", "")));
             else if (partes[0].Contains("Content-Transfer-Encoding: quoted-printable", StringComparison.OrdinalIgnoreCase))
                 cuerpo = DecodificarQP(cuerpo);
-            return partes[0] + "\n\n" + cuerpo;
+            return partes[0] + "\n\n" + WebUtility.HtmlDecode(cuerpo);
         }
 
         private static string DecodificarQP(string texto)
