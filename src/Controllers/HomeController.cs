@@ -383,7 +383,7 @@ namespace SGI2.Controllers
             }
         }
 
-        public IActionResult Comentado(EvidenciaAutorizadaViewModel vm)
+        public IActionResult Comentado(EvidenciaDatosCorreo vm)
         {
             return View(vm);
         }
@@ -443,7 +443,7 @@ namespace SGI2.Controllers
             }
         }
 
-        public IActionResult Autorizado(EvidenciaAutorizadaViewModel vm)
+        public IActionResult Autorizado(EvidenciaDatosCorreo vm)
         {
             return View(vm);
         }
@@ -508,7 +508,7 @@ namespace SGI2.Controllers
             }
         }
 
-        public IActionResult Rechazado(EvidenciaAutorizadaViewModel vm)
+        public IActionResult Rechazado(EvidenciaDatosCorreo vm)
         {
             return View(vm);
         }
