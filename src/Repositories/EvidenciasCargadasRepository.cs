@@ -49,7 +49,7 @@ namespace SGI2.Repositories
         {
             // Returns null when no row has this key.
             var eviciascargadas =
-                Context.Evidenciascargadas.Include(x => x.IdEvidenciaNavigation).ThenInclude(x => x.IdProcesoNavigation).Include(x => x.Evidenciahistorials).Include(x => x.Comentarios).ThenInclude(x => x.IdUsuarioNavigation).Include(x => x.Comentarios).ThenInclude(x=>x.IdDepartamentoNavigation).Include(x => x.DepartamentoNavigation).FirstOrDefault(x =>  x.Llave == llave);
+                Context.Evidenciascargadas.Include(x => x.IdEvidenciaNavigation).ThenInclude(x => x.IdProcesoNavigation).Include(x => x.Evidenciahistorials).Include(x => x.Comentarios).ThenInclude(x => x.IdUsuarioNavigation).Include(x => x.Comentarios).ThenInclude(x=>x.IdDepartamentoNavigation).Include(x => x.DepartamentoNavigation).Include(x => x.UsuarioNavigation).FirstOrDefault(x =>  x.Llave == llave);
 
             return eviciascargadas;
         }

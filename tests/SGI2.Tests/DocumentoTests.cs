@@ -41,6 +41,7 @@ namespace SGI2.Tests
             var (_, _, usuario, _, doc) = await Preparar();
             var pagina = await Pagina(usuario, "/Documento/" + doc.Llave);
             Assert.Contains(doc.Descripcion, pagina);
+            Assert.Matches("Entrega: USUARIO U[0-9]+", pagina);
             Assert.Contains("action=\"/Home/CargarArchivo\"", pagina);
             Assert.Equal("true", await Cargar(usuario, doc));
             var guardado = Leer(doc.Id);
