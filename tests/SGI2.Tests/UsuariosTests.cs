@@ -1,0 +1,64 @@
+using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+
+namespace SGI2.Tests
+{
+    public class UsuariosTests : Prueba
+    {
+        /// <summary>Where signing in sends the browser, or null when the form refuses it.</summary>
+        private static async Task<string> Destino(string clave, string contraseña)
+        {
+            var cliente = App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            return (await Enviar(cliente, "/Home/Index", ("user", clave), ("password", contraseña))).Headers.Location?.OriginalString;
+        }
+
+        [Fact]
+        public async Task ElAdministradorAgregaEditaYEliminaUnUsuario()
+        {
+            var admin = await EntrarAdministrador();
+            var rd = IdDepartamento("RD").ToString();
+            var sinNombre = await Texto(await Enviar(admin, "/Usuarios/Agregar", ("Usuario.Clave", Unico("U")),
+                ("Usuario.Nombre", ""), ("Usuario.IdDepartamento", rd)));
+            Assert.Contains("Escriba el nombre del usuario.", sinNombre);
+
+            var clave = Unico("U");
+            var id = (await CrearUsuario(admin, clave, int.Parse(rd))).ToString();
+            Assert.Contains("USUARIO " + clave, await Pagina(admin, "/Usuarios"));
+            Assert.Contains("USUARIO " + clave, await Pagina(admin, $"/Usuarios/Editar/{id}"));
+            await Enviar(admin, "/Usuarios/Editar", ("Usuario.Id", id), ("Usuario.Clave", clave), ("Usuario.Nombre", "nuevo " + clave),
+                ("Usuario.Correo", "nuevo@sgi.example"), ("Usuario.IdDepartamento", rd));
+            Assert.Matches($"NUEVO {clave}</td>\\s*<td>nuevo@sgi.example</td>\\s*<td>RD-ADMINISTRADOR</td>", await Pagina(admin, "/Usuarios"));
+
+            Assert.Contains(clave, await Pagina(admin, $"/Usuarios/CambiarContrasena/{id}"));
+            await Enviar(admin, "/Usuarios/CambiarContrasena", ("Id", id), ("password", "otra"));
+            Assert.Null(await Destino(clave, clave));
+            Assert.Equal("/Home/Main", await Destino(clave, "otra"));
+
+            Assert.Contains(clave, await Pagina(admin, $"/Usuarios/Eliminar/{id}"));
+            await Enviar(admin, "/Usuarios/Eliminar", ("Id", id));
+            Assert.DoesNotContain($">{clave}<", await Pagina(admin, "/Usuarios"));
+            Assert.Null(await Destino(clave, "otra"));
+        }
+
+        [Fact]
+        public async Task UnDepartamentoSoloVeYEditaSusUsuarios()
+        {
+            var admin = await EntrarAdministrador();
+            var depto = Unico("D");
+            var idDepto = await CrearDepartamento(admin, depto);
+            var propio = Unico("U");
+            var ajeno = Unico("U");
+            var idPropio = await CrearUsuario(admin, propio, idDepto);
+            var idAjeno = await CrearUsuario(admin, ajeno, IdDepartamento("RD"));
+            var cliente = await Entrar(depto, depto);
+
+            var lista = await Pagina(cliente, "/Usuarios");
+            Assert.Contains($">{propio}<", lista);
+            Assert.DoesNotContain($">{ajeno}<", lista);
+            var editar = await Pagina(cliente, $"/Usuarios/Editar/{idPropio}");
+            Assert.Contains("USUARIO " + propio, editar);
+            Assert.DoesNotContain("RD-ADMINISTRADOR", editar);
+            Assert.DoesNotContain("USUARIO " + ajeno, await Pagina(cliente, $"/Usuarios/Editar/{idAjeno}"));
+        }
+    }
+}
