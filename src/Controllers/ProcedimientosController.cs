@@ -127,7 +127,7 @@ namespace SGI2.Controllers
                     string raiz = Path.GetFullPath(this.HostEnvironment.WebRootPath);
                     if (!raiz.EndsWith(Path.DirectorySeparatorChar.ToString()))
                         raiz += Path.DirectorySeparatorChar;
-                    string rutaDocumento = Path.GetFullPath(this.HostEnvironment.WebRootPath + "\\" + p.Archivo);
+                    string rutaDocumento = Path.GetFullPath(this.HostEnvironment.WebRootPath + "/" + p.Archivo);
                     if (rutaDocumento.StartsWith(raiz, StringComparison.OrdinalIgnoreCase) && System.IO.File.Exists(rutaDocumento))
                         System.IO.File.Delete(rutaDocumento);
                     p.Eliminado = true;
@@ -161,7 +161,7 @@ namespace SGI2.Controllers
                 //La primera vez que se abre el procedimiento, se le cambia la direccion de la ruta a la correcta
                 if (!p.Archivo.Contains(id.ToString()))
                 {
-                    string rutaAnterior = this.HostEnvironment.WebRootPath + "\\" + p.Archivo;
+                    string rutaAnterior = this.HostEnvironment.WebRootPath + "/" + p.Archivo;
                     if (System.IO.File.Exists(rutaAnterior))
                     {
                         string rutaNueva = this.HostEnvironment.WebRootPath + "/Documentos/" + p.Id.ToString() + Path.GetExtension(rutaAnterior);

@@ -1,0 +1,43 @@
+using Xunit;
+
+namespace SGI2.Tests
+{
+    public class ProcesosOperativosTests : Prueba
+    {
+        [Fact]
+        public async Task SeAgregaEditaYEliminaBajoUnEstrategico()
+        {
+            var admin = await EntrarAdministrador();
+            var ev = await CrearEvidencia(admin);
+            var est = Consultar(c => c.Evidencias.Where(x => x.Id == ev).Select(x => x.IdProcesoNavigation.IdProcesoEstrategico).Single());
+            Assert.Contains("Agregar proceso operativo", await Pagina(admin, $"/ProcesosOperativos/Agregar/{est}"));
+            var proceso = Unico("Operativo ") + ".";
+            var lista = await Texto(await Enviar(admin, "/ProcesosOperativos/Agregar", ("IdProcesoEstrategico", $"{est}"),
+                ("Entrada", "Entrada uno"), ("Proceso", proceso), ("Salida", "Salida uno")));
+            Assert.Contains(proceso, lista);
+            var id = Consultar(c => c.Procesooperativos.Single(x => x.Proceso == proceso).Id);
+            Assert.Contains("Salida uno", await Pagina(admin, $"/ProcesosOperativos/Editar/{id}"));
+            lista = await Texto(await Enviar(admin, "/ProcesosOperativos/Editar", ("Id", $"{id}"), ("IdProcesoEstrategico", $"{est}"),
+                ("Entrada", "Entrada dos"), ("Proceso", proceso), ("Salida", "Salida dos")));
+            Assert.Contains("Salida dos", lista);
+            Assert.Contains(proceso, await Pagina(admin, $"/ProcesosOperativos/Eliminar/{id}"));
+            Assert.DoesNotContain(proceso, await Texto(await Enviar(admin, "/ProcesosOperativos/Eliminar", ("Id", $"{id}"), ("IdProcesoEstrategico", $"{est}"))));
+        }
+
+        [Fact]
+        public async Task FaltaEntradaProcesoOSalidaSeRechaza()
+        {
+            var admin = await EntrarAdministrador();
+            var ev = await CrearEvidencia(admin);
+            var op = Consultar(c => c.Evidencias.Find(ev).IdProceso);
+            var pagina = await Texto(await Enviar(admin, "/ProcesosOperativos/Agregar", ("IdProcesoEstrategico", "1"), ("Entrada", ""), ("Proceso", " "), ("Salida", "")));
+            Assert.Contains("No se ha especificado la entrada del proceso operativo", pagina);
+            Assert.Contains("No se ha especificado el proceso a utilizar", pagina);
+            Assert.Contains("No se ha especificado la salida del proceso operativo", pagina);
+            pagina = await Texto(await Enviar(admin, "/ProcesosOperativos/Editar", ("Id", $"{op}"), ("Entrada", "Entrada nueva"), ("Proceso", "P"), ("Salida", "")));
+            Assert.Contains("No se ha especificado la salida del proceso operativo", pagina);
+            Assert.Contains("Entrada nueva", pagina);
+            Assert.StartsWith("Entrada ", Consultar(c => c.Procesooperativos.Find(op).Entrada));
+        }
+    }
+}
