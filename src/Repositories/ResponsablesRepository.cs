@@ -20,6 +20,8 @@ namespace SGI2.Repositories
         public IEnumerable<Evidencia> GetEvidenciaByDepto(int iddepto, int periodo)
         {
             Periodo pd = Context.Periodos.FirstOrDefault(x => x.Id == periodo);
+            if (pd == null)
+                return new List<Evidencia>();
             // Non-deleted evidence the department is responsible for, whose FechaModificacion is
             // no later than the period's Inicio.
             List<Evidencia> r1 = Context.Responsables.Include(x => x.IdEvidenciaNavigation).ThenInclude(x => x.IdProcesoNavigation).ThenInclude(x => x.IdProcesoEstrategicoNavigation).Where(x => x.IdEvidenciaNavigation.Eliminado == false && x.IdDepartamento == iddepto && x.IdEvidenciaNavigation.FechaModificacion <= pd.Inicio).Select(x => x.IdEvidenciaNavigation).ToList();
