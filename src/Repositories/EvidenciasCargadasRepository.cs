@@ -28,6 +28,7 @@ namespace SGI2.Repositories
                 Context.Evidenciascargadas.Include(x => x.IdDeptoAsignoNavigation)
                     .Include(x => x.IdEvidenciaNavigation)
                     .ThenInclude(x => x.IdProcesoNavigation)
+                    .Include(x => x.Evidenciahistorials)
                     .Where(x => x.Usuario == usuario && x.Periodo == periodo);
 
             return eviciascargadas;

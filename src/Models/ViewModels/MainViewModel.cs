@@ -52,9 +52,7 @@ namespace SGI2.Models.ViewModels
                 return "No vencidos";
             }
 
-            // Counts authorized documents of every date, not only overdue ones, so the result can
-            // pass 100%.
-            var aprobados = Documentos.Where(x => x.Estado == Estados.Autorizado).Count();
+            var aprobados = temp.Where(x => x.Estado == Estados.Autorizado).Count();
             double porcentaje = (double)aprobados / temp.Count();
 
             // Format "P" applies the current culture, e.g. 0.5 gives "50.00 %".
@@ -75,7 +73,7 @@ namespace SGI2.Models.ViewModels
             }
 
             // A null FechaCarga compares false, so documents never uploaded are not counted.
-            var aprobados = Documentos.Where(x => x.Estado == Estados.Autorizado && x.FechaCarga <= x.Fecha).Count();
+            var aprobados = temp.Where(x => x.Estado == Estados.Autorizado && x.FechaCarga <= x.Fecha).Count();
             double porcentaje = (double)aprobados / temp.Count();
 
             return porcentaje.ToString("P");

@@ -1,0 +1,41 @@
+using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+
+namespace SGI2.Tests
+{
+    public class CambiarContraseñaTests : Prueba
+    {
+        /// <summary>Where signing in sends the browser; null when it is refused.</summary>
+        private static async Task<string> Destino(string usuario, string contraseña) =>
+            (await Enviar(App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }), "/Home/Index",
+                ("user", usuario), ("password", contraseña))).Headers.Location?.OriginalString;
+
+        private static async Task<string> Cambiar(HttpClient cliente, string contraseña) =>
+            await Texto(await Enviar(cliente, "/Home/CambiarContraseña", ("password", contraseña)));
+
+        [Fact]
+        public async Task UnUsuarioYUnDepartamentoEntranConSuNuevaContraseña()
+        {
+            var admin = await EntrarAdministrador();
+            var depto = Unico("CC");
+            await CrearUsuario(admin, depto + "U", await CrearDepartamento(admin, depto));
+            foreach (var (clave, destino) in new[] { (depto + "U", "/Home/Main"), (depto, "/MainDepto") })
+            {
+                Assert.Contains("La contraseña ha sido cambiada exitosamente.", await Cambiar(await Entrar(clave, clave), "nueva" + clave));
+                Assert.Equal(destino, await Destino(clave, "nueva" + clave));
+                Assert.Null(await Destino(clave, clave));
+            }
+        }
+
+        [Fact]
+        public async Task UnaContraseñaEnBlancoOMayorDe16SeRechaza()
+        {
+            var clave = Unico("CC");
+            await CrearUsuario(await EntrarAdministrador(), clave, IdDepartamento("RD"));
+            var cliente = await Entrar(clave, clave);
+            Assert.Contains("La contraseña no puede estar en blanco", await Cambiar(cliente, " "));
+            Assert.Contains("La contraseña no deben contener mas de 16 caracteres.", await Cambiar(cliente, new string('x', 17)));
+            Assert.Equal("/Home/Main", await Destino(clave, clave));
+        }
+    }
+}
