@@ -8,7 +8,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MySqlConnector;
 using SGI2.Models;
-using SGI2.Repositories;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

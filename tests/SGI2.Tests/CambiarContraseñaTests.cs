@@ -1,15 +1,9 @@
-using Microsoft.AspNetCore.Mvc.Testing;
 using Xunit;
 
 namespace SGI2.Tests
 {
     public class CambiarContraseñaTests : Prueba
     {
-        /// <summary>Where signing in sends the browser; null when it is refused.</summary>
-        private static async Task<string> Destino(string usuario, string contraseña) =>
-            (await Enviar(App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }), "/Home/Index",
-                ("user", usuario), ("password", contraseña))).Headers.Location?.OriginalString;
-
         private static async Task<string> Cambiar(HttpClient cliente, string contraseña) =>
             await Texto(await Enviar(cliente, "/Home/CambiarContraseña", ("password", contraseña)));
 

@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.Mvc.Testing;
 using SGI2.Models;
 using Xunit;
 
@@ -62,7 +61,7 @@ namespace SGI2.Tests
             Assert.DoesNotContain("CargarArchivo", await Pagina(await Entrar(otro, otro), "/Documento/" + doc.Llave));
             Assert.Contains("Ruta no válida.", await Cargar(usuario, doc, "../fuera"));
             Assert.Equal("Por cargar", Leer(doc.Id).Estado);
-            var sinRedirigir = App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var sinRedirigir = ClienteSinRedirigir();
             await Enviar(sinRedirigir, "/Home/Index", ("user", otro), ("password", otro));
             var respuesta = await sinRedirigir.GetAsync("/Documento/noexiste");
             Assert.Equal("/Home/Main", respuesta.Headers.Location.OriginalString);

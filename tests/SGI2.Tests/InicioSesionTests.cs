@@ -1,16 +1,13 @@
-using Microsoft.AspNetCore.Mvc.Testing;
 using Xunit;
 
 namespace SGI2.Tests
 {
     public class InicioSesionTests : Prueba
     {
-        private static HttpClient SinRedirigir() => App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-
         [Fact]
         public async Task ElAdministradorEntraConRDYVaAlTablero()
         {
-            var cliente = SinRedirigir();
+            var cliente = ClienteSinRedirigir();
             Assert.Contains("Iniciar sesión", await Pagina(cliente, "/"));
             var respuesta = await Enviar(cliente, "/Home/Index", ("user", "RD"), ("password", "RD"));
             Assert.Equal("/MainDepto", respuesta.Headers.Location.OriginalString);
@@ -31,14 +28,13 @@ namespace SGI2.Tests
             var admin = await EntrarAdministrador();
             var clave = Unico("U");
             await CrearUsuario(admin, clave, IdDepartamento("RD"));
-            var respuesta = await Enviar(SinRedirigir(), "/Home/Index", ("user", clave), ("password", clave));
-            Assert.Equal("/Home/Main", respuesta.Headers.Location.OriginalString);
+            Assert.Equal("/Home/Main", await Destino(clave, clave));
         }
 
         [Fact]
         public async Task SalirTerminaLaSesion()
         {
-            var cliente = SinRedirigir();
+            var cliente = ClienteSinRedirigir();
             await Enviar(cliente, "/Home/Index", ("user", "RD"), ("password", "RD"));
             await cliente.GetAsync("/Home/Logout");
             var respuesta = await cliente.GetAsync("/MainDepto");

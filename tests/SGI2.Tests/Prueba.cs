@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using SGI2.Models;
 using SGI2.Repositories;
@@ -21,6 +22,13 @@ namespace SGI2.Tests
         protected static string Unico(string prefijo) => prefijo + Interlocked.Increment(ref contador);
 
         protected static HttpClient Cliente() => App.CreateClient();
+
+        /// <summary>A client that does not follow redirects, so a test reads where an answer sends the browser.</summary>
+        protected static HttpClient ClienteSinRedirigir() => App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        /// <summary>Where signing in sends the browser, or null when the form refuses it.</summary>
+        protected static async Task<string> Destino(string usuario, string contraseña) =>
+            (await Enviar(ClienteSinRedirigir(), "/Home/Index", ("user", usuario), ("password", contraseña))).Headers.Location?.OriginalString;
 
         protected static async Task<HttpClient> Entrar(string usuario, string contraseña)
         {

@@ -1,17 +1,9 @@
-using Microsoft.AspNetCore.Mvc.Testing;
 using Xunit;
 
 namespace SGI2.Tests
 {
     public class UsuariosTests : Prueba
     {
-        /// <summary>Where signing in sends the browser, or null when the form refuses it.</summary>
-        private static async Task<string> Destino(string clave, string contraseña)
-        {
-            var cliente = App.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            return (await Enviar(cliente, "/Home/Index", ("user", clave), ("password", contraseña))).Headers.Location?.OriginalString;
-        }
-
         [Fact]
         public async Task ElAdministradorAgregaEditaYEliminaUnUsuario()
         {
