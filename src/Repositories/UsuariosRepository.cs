@@ -14,7 +14,7 @@ namespace SGI2.Repositories
 
         public IEnumerable<Usuario> GetUsuarioByIdUsuario(int id) => Context.Usuarios.Where(x => x.Id == id);
 
-        public IEnumerable<Usuario> GetByDepartamento(int id) => Context.Usuarios.Where(x => x.IdDepartamento == id && x.Eliminado == false)
+        public IEnumerable<Usuario> GetByDepartamento(int id) => Context.Usuarios.Include(x => x.IdDepartamentoNavigation).Where(x => x.IdDepartamento == id && x.Eliminado == false)
             .OrderBy(x => x.Nombre);
 
         /// <summary>

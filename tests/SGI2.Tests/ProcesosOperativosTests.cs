@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace SGI2.Tests
@@ -10,10 +11,14 @@ namespace SGI2.Tests
             var admin = await EntrarAdministrador();
             var ev = await CrearEvidencia(admin);
             var est = Consultar(c => c.Evidencias.Where(x => x.Id == ev).Select(x => x.IdProcesoNavigation.IdProcesoEstrategico).Single());
-            Assert.Contains("Agregar proceso operativo", await Pagina(admin, $"/ProcesosOperativos/Agregar/{est}"));
+            var formulario = await Pagina(admin, $"/ProcesosOperativos/Agregar/{est}");
+            var accion = Regex.Match(formulario, "<form method=\"post\" action=\"([^\"]*)\"").Groups[1].Value;
+            var otro = Unico("Operativo ") + ".";
+            await Enviar(admin, accion, ("IdProcesoEstrategico", $"{est}"), ("Entrada", "E"), ("Proceso", otro), ("Salida", "S"));
             var proceso = Unico("Operativo ") + ".";
-            var lista = await Texto(await Enviar(admin, "/ProcesosOperativos/Agregar", ("IdProcesoEstrategico", $"{est}"),
+            var lista = await Texto(await Enviar(admin, accion, ("IdProcesoEstrategico", $"{est}"),
                 ("Entrada", "Entrada uno"), ("Proceso", proceso), ("Salida", "Salida uno")));
+            Assert.Contains(otro, lista);
             Assert.Contains(proceso, lista);
             var id = Consultar(c => c.Procesooperativos.Single(x => x.Proceso == proceso).Id);
             Assert.Contains("Salida uno", await Pagina(admin, $"/ProcesosOperativos/Editar/{id}"));

@@ -45,7 +45,7 @@ namespace SGI2.Tests
             var cliente = await Entrar(depto, depto);
 
             var lista = await Pagina(cliente, "/Usuarios");
-            Assert.Contains($">{propio}<", lista);
+            Assert.Matches($">{propio}</td>\\s*<td>USUARIO {propio}</td>\\s*<td></td>\\s*<td>DEPTO {depto}</td>", lista);
             Assert.DoesNotContain($">{ajeno}<", lista);
             var editar = await Pagina(cliente, $"/Usuarios/Editar/{idPropio}");
             Assert.Contains("USUARIO " + propio, editar);
