@@ -62,7 +62,7 @@ public static class Cifrado
 
 
         CryptoStream cryptStream = new CryptoStream(memStream, algoritmoCifrado.CreateDecryptor(Key, IV), CryptoStreamMode.Read);
-        var lon = cryptStream.Read(descifradoTexto, 0, descifradoTexto.Length);
+        var lon = cryptStream.ReadAtLeast(descifradoTexto, descifradoTexto.Length, false);
 
         memStream.Close();
         cryptStream.Close();

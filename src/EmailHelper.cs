@@ -16,7 +16,7 @@ public class EmailHelper
     {
         repos = new ConfiguracionRepository(context);
         var conf = repos.GetFirst();
-        if (string.IsNullOrWhiteSpace(conf.Smtpserver) || (string.IsNullOrWhiteSpace(conf.Smtpuser) && string.IsNullOrWhiteSpace(conf.Smtppassword)) ||
+        if (string.IsNullOrWhiteSpace(conf.Smtpserver) || string.IsNullOrWhiteSpace(conf.Smtpuser) ||
             conf.Smtpport == null || conf.Smtpssl == null)
         {
             PuedoEnviar = false;

@@ -20,7 +20,7 @@ public static class EstadisticasHelper
         if (fechavenc.Count() == 0)
             return "No vencidos";
 
-        var autorizados = evidencias.Where(x => x.Estado == Estados.Autorizado).Count();
+        var autorizados = fechavenc.Where(x => x.Estado == Estados.Autorizado).Count();
         var porcentaje = ((double)autorizados / fechavenc.Count());
 
         return porcentaje.ToString("P");
@@ -32,7 +32,7 @@ public static class EstadisticasHelper
         if (fechavenc.Count() == 0)
             return "No vencidos";
 
-        var autorizados = evidencias.Where(x => 
+        var autorizados = fechavenc.Where(x => 
                           x.Estado == Estados.Autorizado &&
                           x.Evidenciahistorials.Where(b => b.Estado == Estados.PorRevisar).Select(c => c.Fecha).FirstOrDefault() <= x.FechaProgramada
                           ).Count();

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using SGI2.Models;
 
 namespace SGI2 {
@@ -100,7 +101,8 @@ namespace SGI2 {
             System.Globalization.CultureInfo.CurrentCulture = new CultureInfo("es-MX");
               System.Globalization.CultureInfo.CurrentUICulture = new CultureInfo("es-MX");
               app.UseRequestLocalization(options);
-            app.UseDeveloperExceptionPage();
+            if (env.IsDevelopment())
+                app.UseDeveloperExceptionPage();
             app.UseFileServer();
 
             app.UseRouting();

@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace SGI2.Controllers
 {
+    [Authorize(Roles = "Administrador")]
     public class DepartamentosController : Controller
     {
 
@@ -47,7 +48,7 @@ namespace SGI2.Controllers
             {
                 if (dr.Validate(vm.Departamento, out List<string> errores))
                 {
-                    vm.Departamento.Contraseña = vm.Departamento.Clave;
+                    vm.Departamento.Contraseña = Cifrado.CifradoTexto(vm.Departamento.Clave + "SGIV#3");
                     dr.Insert(vm.Departamento);
                     return RedirectToAction("Index");
                 }
@@ -111,7 +112,8 @@ namespace SGI2.Controllers
             {
                 ModelState.AddModelError(e);
             }
-            return View();
+            vm.Departamentos = new DepartamentosRepository(context).GetDepartamentos();
+            return View(vm);
         }
         public IActionResult Eliminar(int id)
         {
@@ -167,7 +169,7 @@ namespace SGI2.Controllers
                 Departamento d = db.GetById(vm.Id);
                 if (d != null && !d.Eliminado)
                 {
-                    d.Contraseña = vm.Contraseña;
+                    d.Contraseña = Cifrado.CifradoTexto(vm.Contraseña + "SGIV#3");
                     db.Update(d);
                 }
                 return RedirectToAction("Index");

@@ -72,9 +72,9 @@ namespace SGI2.Controllers
         {
             EvidenciasRepository r = new EvidenciasRepository(context);
             Evidencia e = r.GetEvidenciaById(id);
-            if (e.Eliminado || e == null)
+            if (e == null || e.Eliminado)
             {
-                return RedirectToAction("Index", new { id = e.IdProceso });
+                return RedirectToAction("Index", "ProcesosEstrategicos");
             }
             return View(e);
         }
@@ -92,7 +92,7 @@ namespace SGI2.Controllers
                         e.Descripcion = ev.Descripcion;
                         r.Update(e);
                     }
-                    return RedirectToAction("Index", new { id = e.IdProceso });
+                    return RedirectToAction("Index", new { id = ev.IdProceso });
                 }
                 else
                 {
@@ -100,14 +100,14 @@ namespace SGI2.Controllers
                     {
                         ModelState.AddModelError("", item);
                     }
-                    return View();
+                    return View(ev);
                 }
             }
             catch (Exception e)
             {
                 ModelState.AddModelError("", e.Message);
             }
-            return View();
+            return View(ev);
         }
         [HttpGet]
         public IActionResult Eliminar(int id)
@@ -116,7 +116,7 @@ namespace SGI2.Controllers
             Evidencia e = r.GetEvidenciaById(id);
             if (e == null || e.Eliminado)
             {
-                return RedirectToAction("Index", new { id = e.IdProceso });
+                return RedirectToAction("Index", "ProcesosEstrategicos");
             }
             return View(e);
         }
@@ -133,13 +133,15 @@ namespace SGI2.Controllers
                     r.Update(e);
                 }
 
+                if (e == null)
+                    return RedirectToAction("Index", "ProcesosEstrategicos");
                 return RedirectToAction("Index", new { id = e.IdProceso });
             }
             catch (Exception e)
             {
                 ModelState.AddModelError("", e.Message);
             }
-            return View();
+            return View(ev);
         }
     }
 }

@@ -389,6 +389,7 @@ namespace SGI2.Controllers
         }
 
         [HttpPost]
+        [Authorize(Roles = "Departamento, Administrador")]
         public async Task<IActionResult> Autorizar(int id)
         {
             try
@@ -449,6 +450,7 @@ namespace SGI2.Controllers
         }
 
         [HttpPost]
+        [Authorize(Roles = "Departamento, Administrador")]
         public async Task<IActionResult> Rechazar(int id, string comentario)
         {
             try
@@ -522,6 +524,8 @@ namespace SGI2.Controllers
                 var documento = documentoRepo.GetById(id);
                 if (documento == null)
                     return Ok("No se encontro el documento.");
+                if (!PuedeCargar(documento))
+                    return Ok("No tiene permiso para cambiar este documento.");
                 string imgToDelete = "";
                 if (!documento.Url.StartsWith("http://"))
                 {
@@ -659,14 +663,18 @@ namespace SGI2.Controllers
             {
                 var loginRepo = new EvidenciasCargadasRepository(Contexto);
                 var documento = loginRepo.GetById(id);
+                if (documento != null && !PuedeCargar(documento))
+                    return Ok("No tiene permiso para cambiar este documento.");
                 if (documento != null)
                 {
+                    if (!new ConfiguracionRepository(Contexto).ExtensionPermitida(file1.FileName))
+                        return Ok("El tipo de archivo no está permitido.");
                     var ext = System.IO.Path.GetExtension(file1.FileName);
                     var url = string.Format("/{0}/{1}_{2}{3}", path, id, DateTime.Now.ToString("yyMMddhhmmss"), ext);
                     if (!DentroDeRaiz(HostEnvironment.WebRootPath + "/" + path) || !DentroDeRaiz(HostEnvironment.WebRootPath + url))
                         return Ok("Ruta no válida.");
                     Directory.CreateDirectory(HostEnvironment.WebRootPath + "/" + path);
-                    var newDocument = System.IO.File.Create(HostEnvironment.WebRootPath + url);
+                    using var newDocument = System.IO.File.Create(HostEnvironment.WebRootPath + url);
                     file1.CopyTo(newDocument);
                     newDocument.Close();
                     documento.Url = url;
@@ -686,6 +694,15 @@ namespace SGI2.Controllers
             {
                 return Ok(e.Message);
             }
+        }
+
+        //Solo el usuario o el departamento que entrega el documento, o el que lo asignó, cargan o borran su archivo
+        private bool PuedeCargar(Evidenciascargada documento)
+        {
+            var IdUsuario = Convert.ToInt32(User.Claims.FirstOrDefault(x => x.Type == "Id")?.Value);
+            if (User.IsInRole("Usuario"))
+                return documento.Usuario == IdUsuario;
+            return User.IsInRole("Departamento") && (documento.Departamento == IdUsuario || documento.IdDeptoAsigno == IdUsuario);
         }
 
         private bool DentroDeRaiz(string ruta)
@@ -723,7 +740,7 @@ namespace SGI2.Controllers
                 var result = userRepo.GetById(IdUsuario);
                 if (result != null)
                 {
-                    result.Contraseña = password;
+                    result.Contraseña = Cifrado.CifradoTexto(password + "SGIV#3");
                     userRepo.Update(result);
                     ModelState.AddModelError("", "La contraseña ha sido cambiada exitosamente.");
                 }
@@ -735,7 +752,7 @@ namespace SGI2.Controllers
                 var result = depasRepo.GetById(IdUsuario);
                 if (result != null)
                 {
-                    result.Contraseña = password;
+                    result.Contraseña = Cifrado.CifradoTexto(password + "SGIV#3");
                     depasRepo.Update(result);
                     ModelState.AddModelError("", "La contraseña ha sido cambiada exitosamente.");
                 }

@@ -172,6 +172,8 @@ namespace SGI2.Controllers
             {
                 EvidenciasCargadasRepository r = new EvidenciasCargadasRepository(Context);
                 var ev = r.GetEvidenciaById(idEvidencia);
+                if (ev != null && !EsDeMisDepartamentos(ev))
+                    return Ok(new List<string>() { "No tiene permiso para cambiar esta evidencia." });
                 if (ev != null)
                 {
                     string url = null;
@@ -208,6 +210,8 @@ namespace SGI2.Controllers
             {
                 EvidenciasCargadasRepository r = new EvidenciasCargadasRepository(Context);
                 var ev = r.GetById(e.Id);
+                if (ev != null && !EsDeMisDepartamentos(ev))
+                    return Ok(new List<string>() { "No tiene permiso para cambiar esta evidencia." });
                 if (ev != null)
                 {
                     ev.Descripcion = e.Descripcion;
@@ -247,6 +251,8 @@ namespace SGI2.Controllers
                     idper = p;
                 }
                 var periodo = pr.GetById(idper);
+                if (!new ConfiguracionRepository(Context).ExtensionPermitida(file1.FileName))
+                    return Ok(new List<string>() { "El tipo de archivo no está permitido." });
                 Evidenciascargada ec = new Evidenciascargada()
                 {
                     IdEvidencia = id,
@@ -267,7 +273,7 @@ namespace SGI2.Controllers
                 {
                     Directory.CreateDirectory(HostEnvironment.WebRootPath + "/" + path);
                     var filepath = "/" + path + "/" + ec.Id.ToString() + Path.GetExtension(file1.FileName);
-                    var fs = System.IO.File.Create(HostEnvironment.WebRootPath + filepath);
+                    using var fs = System.IO.File.Create(HostEnvironment.WebRootPath + filepath);
                     file1.CopyTo(fs);
                     fs.Close();
                     ec.Url = filepath;
@@ -290,6 +296,16 @@ namespace SGI2.Controllers
                 return Ok(e.Message);
             }
         }
+        //El administrador cambia cualquier evidencia; un departamento, las que asignó o entrega él o uno de sus departamentos
+        private bool EsDeMisDepartamentos(Evidenciascargada ev)
+        {
+            if (User.IsInRole("Administrador"))
+                return true;
+            var idDepto = Convert.ToInt32(User.Claims.Where(x => x.Type == "Id").FirstOrDefault().Value);
+            var deptos = new DepartamentosRepository(Context).GetDepartamentos(idDepto).Select(x => (int?)x.Id).ToList();
+            return deptos.Contains(ev.IdDeptoAsigno) || deptos.Contains(ev.Departamento);
+        }
+
         private static bool EstaDentroDeRaiz(string raiz, string ruta)
         {
             var raizCompleta = Path.GetFullPath(raiz + "/");

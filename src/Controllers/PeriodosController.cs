@@ -105,7 +105,8 @@ namespace SGI2.Controllers
             {
                 ModelState.AddModelError(e);
             }
-            return View();
+            vm.NombresPeriodo = new PeriodosRepository(context).GetNombresPeriodo();
+            return View(vm);
         }
         public IActionResult Eliminar(int id)
         {

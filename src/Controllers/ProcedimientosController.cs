@@ -8,9 +8,11 @@ using SGI2.Models;
 using System.IO;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Authorization;
 
 namespace SGI2.Controllers
 {
+    [Authorize(Roles = "Departamento, Administrador")]
     public class ProcedimientosController : Controller
     {
        
@@ -58,6 +60,11 @@ namespace SGI2.Controllers
                     this.ModelState.AddModelError("", "Seleccione un archivo para registrar el documento");
                     return View(vm);
                 }
+                else if (!new ConfiguracionRepository(context).ExtensionPermitida(file1.FileName))
+                {
+                    this.ModelState.AddModelError("", "El tipo de archivo no está permitido.");
+                    return View(vm);
+                }
                 else
                 {
                     var repository = new ProcedimientosRepository(context);
@@ -70,7 +77,7 @@ namespace SGI2.Controllers
                         Directory.CreateDirectory(this.HostEnvironment.WebRootPath + "/Documentos");
                         var rutaBackEnd = this.HostEnvironment.WebRootPath + "/Documentos/" + vm.Procedimiento.Id.ToString() + Path.GetExtension(file1.FileName);
                         var rutaFrontEnd = "Documentos/" + vm.Procedimiento.Id.ToString() + Path.GetExtension(file1.FileName);
-                        var f = System.IO.File.Create(rutaBackEnd);
+                        using var f = System.IO.File.Create(rutaBackEnd);
                         file1.CopyTo(f);
                         f.Close();
                         //Guardar la referencia al procedimiento actualizada.
@@ -103,7 +110,7 @@ namespace SGI2.Controllers
             if (p == null)
             {
                 //Puse este retorno para cuando el procedimiento en la vista aún no se ha guardado;
-                return RedirectToAction("Index", new { id = p.IdProceso });
+                return RedirectToAction("Index", "ProcesosEstrategicos");
             }
             else
             {   //si el procedimiento tiene la variable eliminado en true, redireccionar a la vista principal.
@@ -138,7 +145,7 @@ namespace SGI2.Controllers
             catch (Exception ex)
             {
                 ModelState.AddModelError("", ex.Message);
-                return View();
+                return View(pr);
             }
         }
 
@@ -150,7 +157,7 @@ namespace SGI2.Controllers
             var p = repository.GetByIdProcedimiento(id);
             if (p == null)
             {
-                return RedirectToAction("Index", new { id = p.IdProceso });
+                return RedirectToAction("Index", "ProcesosEstrategicos");
             }
             else
             {
@@ -191,10 +198,15 @@ namespace SGI2.Controllers
                     {
                         if (file1 != null)
                         {
+                            if (!new ConfiguracionRepository(context).ExtensionPermitida(file1.FileName))
+                            {
+                                ModelState.AddModelError("", "El tipo de archivo no está permitido.");
+                                return View(pr);
+                            }
                             Directory.CreateDirectory(this.HostEnvironment.WebRootPath + "/Documentos");
                             var rutaBackEnd = this.HostEnvironment.WebRootPath + "/Documentos/" + po.Id.ToString() + Path.GetExtension(file1.FileName);
                             var rutaFrontEnd = "Documentos/" + po.Id.ToString() + Path.GetExtension(file1.FileName);
-                            var f = System.IO.File.Create(rutaBackEnd);
+                            using var f = System.IO.File.Create(rutaBackEnd);
                             file1.CopyTo(f);
                             f.Close();
                             po.Archivo = rutaFrontEnd;
@@ -203,21 +215,21 @@ namespace SGI2.Controllers
                         po.FechaModificacion = DateTime.Now;
                         repository.Update(po);
                     }
-                    return RedirectToAction("Index", new { id = po.IdProceso });
+                    return RedirectToAction("Index", new { id = pr.IdProceso });
                    
                     
                 }
                 else
                 {
                     ModelState.AddModelErrorList(errores);
-                    return View();
+                    return View(pr);
                 }
             }
             catch(Exception ex)
             {
                 ModelState.AddModelError("", ex.Message);
             }
-            return View();
+            return View(pr);
         }
     }
 }

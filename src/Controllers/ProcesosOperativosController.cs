@@ -78,7 +78,7 @@ namespace SGI2.Controllers
             
             if (procesoOperativo == null || procesoOperativo.Eliminado == true)
             {
-                return RedirectToAction("Index", new { id = procesoOperativo.IdProcesoEstrategico });
+                return procesoOperativo == null ? RedirectToAction("Index", "ProcesosEstrategicos") : RedirectToAction("Index", new { id = procesoOperativo.IdProcesoEstrategico });
             }
             else
             {
@@ -102,19 +102,19 @@ namespace SGI2.Controllers
                         p.Salida = po.Salida;
                         repository.Update(p);
                     }
-                    return RedirectToAction("Index", new { id = p.IdProcesoEstrategico });
+                    return RedirectToAction("Index", new { id = po.IdProcesoEstrategico });
                 }
                 else
                 {
                     ModelState.AddModelErrorList(errores);
-                    return View();
+                    return View(po);
                 }
             }
             catch (Exception ex)
             {
                 ModelState.AddModelError("", ex.Message);
             }
-            return View();
+            return View(po);
         }
 
         public IActionResult Eliminar(int id)
@@ -123,7 +123,7 @@ namespace SGI2.Controllers
             var po = repository.GetByProcesoOperativo(id);
             if (po == null || po.Eliminado == true)
             {
-                return RedirectToAction("Index", new { id = po.IdProcesoEstrategico });
+                return po == null ? RedirectToAction("Index", "ProcesosEstrategicos") : RedirectToAction("Index", new { id = po.IdProcesoEstrategico });
             }
             else
             {

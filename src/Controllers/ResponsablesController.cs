@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using SGI2.Models;
 using SGI2.Models.ViewModels;
@@ -8,6 +9,7 @@ using System.Linq;
 
 namespace SGI2.Controllers
 {
+    [Authorize(Roles = "Departamento, Administrador")]
     public class ResponsablesController : Controller
     {
         public sgidb3Context Context { get; set; }

@@ -51,9 +51,11 @@ namespace SGI2.Controllers
             try
             {
                 UsuariosRepository repository = new UsuariosRepository(Context);
+                if (!Deptos().Any(x => x.Id == u.Usuario.IdDepartamento))
+                    return RedirectToAction("Index");
                 if (repository.Validate(u.Usuario, out List<string> errores))
                 {
-                    u.Usuario.Contraseña = u.Usuario.Clave;
+                    u.Usuario.Contraseña = Cifrado.CifradoTexto(u.Usuario.Clave + "SGIV#3");
                     u.Usuario.Eliminado = false;
 
                     repository.Insert(u.Usuario);
@@ -108,6 +110,8 @@ namespace SGI2.Controllers
                 if (repository.Validate(u.Usuario, out List<string> errores))
                 {
                     var us = repository.GetById(u.Usuario.Id);
+                    if (!EsDeMiDepartamento(us) || !Deptos().Any(x => x.Id == u.Usuario.IdDepartamento))
+                        return RedirectToAction("Index");
                     us.Correo = u.Usuario.Correo;
                     us.Clave = u.Usuario.Clave;
                     us.Nombre = u.Usuario.Nombre;
@@ -160,7 +164,7 @@ namespace SGI2.Controllers
             {
                 var repository = new UsuariosRepository(Context);
                 var user = repository.GetById(u.Id);
-                if (user != null)
+                if (user != null && EsDeMiDepartamento(user))
                 {
                     user.Eliminado = true;
                     repository.Update(user);
@@ -203,9 +207,9 @@ namespace SGI2.Controllers
             {
                 var repository = new UsuariosRepository(Context);
                 var user = repository.GetById(u.Id);
-                if (user != null)
+                if (user != null && EsDeMiDepartamento(user))
                 {
-                    user.Contraseña = password;
+                    user.Contraseña = Cifrado.CifradoTexto(password + "SGIV#3");
                     repository.Update(user);
                 }
                 return RedirectToAction("Index");
@@ -215,6 +219,13 @@ namespace SGI2.Controllers
                 ModelState.AddModelError(ex);
                 return View(u);
             }
+        }
+
+        //Un departamento solo cambia a los usuarios de su departamento; el administrador, a cualquiera
+        private bool EsDeMiDepartamento(Usuario user)
+        {
+            var idDepto = Convert.ToInt32(User.Claims.FirstOrDefault(x => x.Type == "Id").Value);
+            return User.IsInRole("Administrador") || (User.IsInRole("Departamento") && user.IdDepartamento == idDepto);
         }
 
         public IEnumerable<Departamento> Deptos()

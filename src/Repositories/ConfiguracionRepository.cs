@@ -17,6 +17,15 @@ namespace SGI2.Repositories
             }
         }
 
+        /// <summary>
+        /// Si la extensión del archivo está entre los tipos de archivo permitidos de la configuración, separados por comas.
+        /// </summary>
+        public bool ExtensionPermitida(string archivo)
+        {
+            var ext = System.IO.Path.GetExtension(archivo).TrimStart('.');
+            return ext != "" && (GetFirst().TiposArchivo ?? "").Split(',').Any(x => x.Trim().TrimStart('.').Equals(ext, System.StringComparison.OrdinalIgnoreCase));
+        }
+
         public Configuracione GetFirst()
         {
             var conf = Context.Configuraciones.FirstOrDefault();

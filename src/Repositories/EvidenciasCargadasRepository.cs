@@ -218,9 +218,12 @@ namespace SGI2.Repositories
                 errores.Add("Debe especificar la descripción de la evidencia solicitada.");
             }
 
-            // vm.Periodo must name a period that is not deleted.
             var periodo = Context.Periodos.FirstOrDefault(x => x.Id == vm.Periodo && x.Eliminado == false);
-            if (vm.FechaProgramada < periodo.Inicio || vm.FechaProgramada > periodo.Final)
+            if (periodo == null)
+            {
+                errores.Add("No existe el periodo o ha sido eliminado.");
+            }
+            else if (vm.FechaProgramada < periodo.Inicio || vm.FechaProgramada > periodo.Final)
             {
                 errores.Add($"La fecha {vm.FechaProgramada.ToShortDateString()} está fuera del periodo de la evidencia.");
             }

@@ -35,6 +35,8 @@ namespace SGI2.Repositories
                 .Include(x => x.IdProcesoNavigation)
                 .ThenInclude(x => x.IdProcesoEstrategicoNavigation)
                 .FirstOrDefault(x => x.Id == id && x.Eliminado == false);
+            if (viewmodel.Evidencia == null)
+                return viewmodel;
             viewmodel.idProcesoOperativo = viewmodel.Evidencia.IdProceso;
             viewmodel.NombreProcesoOperativo = viewmodel.Evidencia.IdProcesoNavigation.Proceso;
             viewmodel.NombreProcesoEstratégico = viewmodel.Evidencia.IdProcesoNavigation.IdProcesoEstrategicoNavigation.Nombre;

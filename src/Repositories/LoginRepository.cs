@@ -37,7 +37,7 @@ namespace SGI2.Repositories
                 Context.SaveChanges();
             }
 
-            var departamentos = Context.Departamentos.SingleOrDefault(x => x.Eliminado == false && x.Clave == usuario && (x.Contraseña == contraseña || x.Contraseña == cifrada));
+            var departamentos = Context.Departamentos.SingleOrDefault(x => x.Eliminado == false && x.Clave == usuario && x.Contraseña == cifrada);
             if (departamentos != null)
             {
                 periodosRepository = new PeriodosRepository(Context);
@@ -60,7 +60,7 @@ namespace SGI2.Repositories
 
                 return claims;
             }
-            var usuarios = Context.Usuarios.Include(x => x.IdDepartamentoNavigation).SingleOrDefault(x => x.Eliminado == false && x.Clave == usuario && (x.Contraseña == contraseña || x.Contraseña == cifrada));
+            var usuarios = Context.Usuarios.Include(x => x.IdDepartamentoNavigation).SingleOrDefault(x => x.Eliminado == false && x.Clave == usuario && x.Contraseña == cifrada);
             if (usuarios != null)
             {
                 periodosRepository = new PeriodosRepository(Context);

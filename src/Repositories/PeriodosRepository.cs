@@ -90,7 +90,7 @@ namespace SGI2.Repositories
                 errores.Add("El año debe ser mayor o igual al año actual");
             if (entidad.Final <= entidad.Inicio)
                 errores.Add("La fecha final debe ser mayor a la fecha de inicio");
-            if (Context.Periodos.Any(x => x.Eliminado == false && x.Final > entidad.Inicio && entidad.Id != x.Id))
+            if (Context.Periodos.Any(x => x.Eliminado == false && x.Inicio < entidad.Final && x.Final > entidad.Inicio && entidad.Id != x.Id))
                 errores.Add("Verifique las fechas, alguna ya se encuentra registrada en otro período");
             if (entidad.ToleranciaAutorizacionDias < 0 || entidad.ToleranciaAutorizacionDias > 30)
             {

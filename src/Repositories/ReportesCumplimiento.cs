@@ -55,7 +55,7 @@ namespace SGI2.Repositories
             double pMensual = 100d / DiasPeriodo;
                   
             List<Evidenciascargada> eCs = Context.Evidenciascargadas.Include(x=>x.IdDeptoAsignoNavigation).Where(x => x.Periodo == periodo && x.Usuario == idusuario).Select(x=> new Evidenciascargada{Id = x.Id,IdEvidencia = x.IdEvidencia, Descripcion = x.Descripcion, IdDeptoAsigno = x.IdDeptoAsigno, Estado = x.Estado, FechaProgramada = x.FechaProgramada, Llave = x.Llave}).ToList();
-            List<Evidenciahistorial> evd = Context.Evidenciahistorials.Where(x=>x.IdEvidenciaNavigation.Periodo == periodo && x.IdEvidenciaNavigation.Usuario== idusuario && x.Estado != Estados.PorCargar ).ToList();
+            List<Evidenciahistorial> evd = Context.Evidenciahistorials.Where(x=>x.IdEvidenciaNavigation.Periodo == periodo && x.IdEvidenciaNavigation.Usuario== idusuario && x.Estado != Estados.PorCargar ).OrderBy(x => x.Id).ToList();
             foreach (var e in eCs)
             {
                 EvidenciaCumplimiento ec = new EvidenciaCumplimiento
@@ -75,9 +75,8 @@ namespace SGI2.Repositories
 
                 if (ec.Estados == Estados.Autorizado)
                 {
-                    // The evaluation relies on the history coming back in stored order; delivery
-                    // is the last PorRevisar before the first rejection, otherwise the last one
-                    // overall.
+                    // The history is read in stored order; delivery is the last PorRevisar before
+                    // the first rejection, otherwise the last one overall.
                     IEnumerable<Evidenciahistorial> cambios = evd.Where(x=> x.IdEvidencia == ec.IdDocumento);
                     ec.FechaAutorizacion = cambios.Where(x => x.Estado == Estados.Autorizado).Select(x => x.Fecha).LastOrDefault();
                     Evidenciahistorial? ev = cambios.FirstOrDefault(x => x.Estado == Estados.NoAutorizado);

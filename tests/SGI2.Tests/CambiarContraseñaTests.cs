@@ -18,6 +18,9 @@ namespace SGI2.Tests
                 Assert.Contains("La contraseña ha sido cambiada exitosamente.", await Cambiar(await Entrar(clave, clave), "nueva" + clave));
                 Assert.Equal(destino, await Destino(clave, "nueva" + clave));
                 Assert.Null(await Destino(clave, clave));
+                var guardada = Consultar(c => c.Usuarios.SingleOrDefault(x => x.Clave == clave)?.Contraseña ?? c.Departamentos.Single(x => x.Clave == clave).Contraseña);
+                Assert.NotEqual("nueva" + clave, guardada);
+                Assert.Null(await Destino(clave, guardada));
             }
         }
 

@@ -21,8 +21,8 @@ namespace SGI2.Tests
             return (admin, cliente, await Entrar(usuario, usuario), idDepto, doc);
         }
 
-        private static async Task<string> Cargar(HttpClient cliente, Evidenciascargada doc, string path = "Evidencias") =>
-            await Texto(await EnviarArchivo(cliente, "/Home/CargarArchivo", "prueba.pdf", "contenido",
+        private static async Task<string> Cargar(HttpClient cliente, Evidenciascargada doc, string path = "Evidencias", string archivo = "prueba.pdf") =>
+            await Texto(await EnviarArchivo(cliente, "/Home/CargarArchivo", archivo, "contenido",
                 ("path", path), ("id", doc.Id.ToString()), ("llave", doc.Llave)));
 
         private static async Task<string> Accion(HttpClient cliente, string accion, Evidenciascargada doc, string comentario = "") =>
@@ -58,9 +58,15 @@ namespace SGI2.Tests
             var (admin, _, usuario, idDepto, doc) = await Preparar();
             var otro = Unico("U");
             await CrearUsuario(admin, otro, idDepto);
-            Assert.DoesNotContain("CargarArchivo", await Pagina(await Entrar(otro, otro), "/Documento/" + doc.Llave));
+            var ajeno = await Entrar(otro, otro);
+            Assert.DoesNotContain("CargarArchivo", await Pagina(ajeno, "/Documento/" + doc.Llave));
+            Assert.Contains("No tiene permiso para cambiar este documento.", await Cargar(ajeno, doc));
             Assert.Contains("Ruta no válida.", await Cargar(usuario, doc, "../fuera"));
+            Assert.Contains("El tipo de archivo no está permitido.", await Cargar(usuario, doc, archivo: "pagina.html"));
             Assert.Equal("Por cargar", Leer(doc.Id).Estado);
+            Assert.Equal("true", await Cargar(usuario, doc));
+            Assert.Contains("No tiene permiso para cambiar este documento.", await Accion(ajeno, "Borrar", doc));
+            Assert.Equal("Por revisar", Leer(doc.Id).Estado);
             var sinRedirigir = ClienteSinRedirigir();
             await Enviar(sinRedirigir, "/Home/Index", ("user", otro), ("password", otro));
             var respuesta = await sinRedirigir.GetAsync("/Documento/noexiste");
@@ -96,7 +102,9 @@ namespace SGI2.Tests
         [Fact]
         public async Task ElDepartamentoQueAsignoOElDeArribaAutorizan()
         {
-            var (admin, depto, _, _, doc) = await Preparar();
+            var (admin, depto, usuario, _, doc) = await Preparar();
+            Assert.NotEqual("true", await Accion(usuario, "Autorizar", doc));
+            Assert.Equal("Por cargar", Leer(doc.Id).Estado);
             var otro = Unico("D");
             await CrearDepartamento(admin, otro);
             Assert.DoesNotContain("action=\"/Home/Autorizar\"", await Pagina(await Entrar(otro, otro), "/Documento/" + doc.Llave));

@@ -40,5 +40,12 @@ namespace SGI2.Tests
             var respuesta = await cliente.GetAsync("/MainDepto");
             Assert.StartsWith("http://localhost/Home/Index", respuesta.Headers.Location.ToString());
         }
+
+        [Fact]
+        public async Task SinSesionResponsablesDepartamentosYProcedimientosPidenEntrar()
+        {
+            foreach (var url in new[] { "/Responsables", "/Departamentos", "/Procedimientos/Agregar/1" })
+                Assert.StartsWith("http://localhost/Home/Index", (await ClienteSinRedirigir().GetAsync(url)).Headers.Location?.ToString());
+        }
     }
 }

@@ -22,6 +22,9 @@ namespace SGI2.Tests
             Assert.Contains("AGO-DIC", await Pagina(admin, "/Periodos/Agregar"));
             await Enviar(admin, "/Periodos/Agregar", Periodo("ENE-JUN", a, $"{a}-01-10", $"{a}-06-30"));
             var id = Consultar(c => c.Periodos.Single(x => x.Año == a && !x.Eliminado).Id);
+            // One that ends before the other starts does not overlap it.
+            await Enviar(admin, "/Periodos/Agregar", Periodo("ENE-JUN", a, $"{a}-01-01", $"{a}-01-09"));
+            Assert.Equal(2, Consultar(c => c.Periodos.Count(x => x.Año == a && !x.Eliminado)));
             Assert.Contains($"ENE-JUN {a}", await Pagina(admin, "/Periodos"));
             Assert.Contains($"{a}-01-10", await Pagina(admin, $"/Periodos/Editar/{id}"));
             // Starts before its own former end: a period does not overlap itself.

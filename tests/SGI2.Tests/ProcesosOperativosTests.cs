@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace SGI2.Tests
@@ -43,6 +44,23 @@ namespace SGI2.Tests
             Assert.Contains("No se ha especificado la salida del proceso operativo", pagina);
             Assert.Contains("Entrada nueva", pagina);
             Assert.StartsWith("Entrada ", Consultar(c => c.Procesooperativos.Find(op).Entrada));
+        }
+
+        [Fact]
+        public async Task UnIdQueYaNoExisteVuelveALaLista()
+        {
+            var admin = await EntrarAdministrador();
+            foreach (var url in new[] { "ProcesosOperativos/Editar", "ProcesosOperativos/Eliminar", "Evidencias/Editar", "Evidencias/Eliminar", "Procedimientos/Editar", "Procedimientos/Eliminar" })
+                Assert.Contains("<h1>Procesos estratégicos</h1>", await Pagina(admin, $"/{url}/999999"));
+            Assert.Contains("<h1>Procesos estratégicos</h1>", await Texto(await Enviar(admin, "/Evidencias/Eliminar", ("Id", "999999"))));
+
+            var ev = await CrearEvidencia(admin);
+            var e = Consultar(c => c.Evidencias.Include(x => x.IdProcesoNavigation).Single(x => x.Id == ev));
+            var est = $"{e.IdProcesoNavigation.IdProcesoEstrategico}";
+            Assert.Contains(e.IdProcesoNavigation.Proceso, await Texto(await Enviar(admin, "/ProcesosOperativos/Editar",
+                ("Id", "999999"), ("IdProcesoEstrategico", est), ("Entrada", "E"), ("Proceso", Unico("P")), ("Salida", "S"))));
+            Assert.Contains(e.Descripcion, await Texto(await Enviar(admin, "/Evidencias/Editar", ("Id", "999999"), ("IdProceso", $"{e.IdProceso}"), ("Descripcion", Unico("E")))));
+            Assert.Contains("<h1>Procedimientos</h1>", await Texto(await Enviar(admin, "/Procedimientos/Editar", ("Id", "999999"), ("IdProceso", $"{e.IdProceso}"), ("Descripcion", "D"))));
         }
     }
 }

@@ -79,7 +79,7 @@ namespace SGI2.Tests
         [Fact]
         public async Task EditarCambiaDescripcionYFechaDentroDelPeriodo()
         {
-            var (_, depto, id, evidencia) = await Preparar();
+            var (admin, depto, id, evidencia) = await Preparar();
             await Asignar(depto, id, evidencia, new[] { "DEPTO" + id }, ("Original", Hoy.AddDays(5)));
             var doc = Documentos(evidencia)[0].Id.ToString();
             async Task<string> Editar(DateTime fecha) => await Texto(await Enviar(depto, "/MainDepto/EditarEv", ("Id", doc),
@@ -89,6 +89,17 @@ namespace SGI2.Tests
             var editado = Documentos(evidencia)[0];
             Assert.Equal(("Cambiada", Hoy.AddDays(7)), (editado.Descripcion, editado.FechaProgramada));
             Assert.Contains("está fuera del periodo de la evidencia", await Editar(Hoy.AddDays(200)));
+
+            var otro = Unico("TD");
+            await CrearDepartamento(admin, otro);
+            var ajeno = await Entrar(otro, otro);
+            Assert.Contains("No tiene permiso para cambiar esta evidencia.", await Texto(await Enviar(ajeno, "/MainDepto/EditarEv", ("Id", doc), ("Descripcion", "Ajena"))));
+            Assert.Contains("No tiene permiso para cambiar esta evidencia.", await Eliminar(ajeno, int.Parse(doc)));
+            Assert.Equal("Cambiada", Assert.Single(Documentos(evidencia)).Descripcion);
+
+            var borrado = new Periodo { Nombre = "ENE-JUN", Año = 2000, Inicio = Hoy, Final = Hoy.AddDays(1), Eliminado = true };
+            Consultar(c => { c.Add(borrado); c.SaveChanges(); c.Evidenciascargadas.Find(int.Parse(doc)).Periodo = borrado.Id; return c.SaveChanges(); });
+            Assert.Contains("No existe el periodo o ha sido eliminado.", await Editar(Hoy.AddDays(7)));
         }
 
         [Fact]
@@ -122,8 +133,8 @@ namespace SGI2.Tests
         public async Task UnDepartamentoCargaSuArchivoQueQuedaPorRevisar()
         {
             var (_, depto, id, evidencia) = await Preparar();
-            async Task<string> Cargar(string ruta) => await Texto(await EnviarArchivo(depto, "/MainDepto/CargarArchivo",
-                "informe.pdf", "contenido", ("path", ruta), ("id", evidencia.ToString())));
+            async Task<string> Cargar(string ruta, string archivo = "informe.pdf") => await Texto(await EnviarArchivo(depto, "/MainDepto/CargarArchivo",
+                archivo, "contenido", ("path", ruta), ("id", evidencia.ToString())));
 
             Assert.Equal("true", await Cargar("Evidencias"));
             var doc = Assert.Single(Documentos(evidencia));
@@ -133,6 +144,7 @@ namespace SGI2.Tests
             Assert.Contains("<td>1</td>", await Pagina(depto, "/MainDepto"));
 
             Assert.Contains("La ruta de destino no es válida.", await Cargar("../fuera"));
+            Assert.Contains("El tipo de archivo no está permitido.", await Cargar("Evidencias", "pagina.html"));
             Assert.Single(Documentos(evidencia));
         }
     }

@@ -51,6 +51,20 @@ namespace SGI2.Tests
             Assert.Contains("USUARIO " + propio, editar);
             Assert.DoesNotContain("RD-ADMINISTRADOR", editar);
             Assert.DoesNotContain("USUARIO " + ajeno, await Pagina(cliente, $"/Usuarios/Editar/{idAjeno}"));
+
+            // Posted by hand: another department's user, or a department it does not manage, is left as it was.
+            var rd = IdDepartamento("RD").ToString();
+            var nuevo = Unico("U");
+            await Enviar(cliente, "/Usuarios/Editar", ("Usuario.Id", $"{idAjeno}"), ("Usuario.Clave", ajeno), ("Usuario.Nombre", "otro " + ajeno), ("Usuario.IdDepartamento", $"{idDepto}"));
+            await Enviar(cliente, "/Usuarios/Editar", ("Usuario.Id", $"{idPropio}"), ("Usuario.Clave", propio), ("Usuario.Nombre", "USUARIO " + propio), ("Usuario.IdDepartamento", rd));
+            await Enviar(cliente, "/Usuarios/CambiarContrasena", ("Id", $"{idAjeno}"), ("password", "otra"));
+            await Enviar(cliente, "/Usuarios/Eliminar", ("Id", $"{idAjeno}"));
+            await Enviar(cliente, "/Usuarios/Agregar", ("Usuario.Clave", nuevo), ("Usuario.Nombre", "USUARIO " + nuevo), ("Usuario.IdDepartamento", rd));
+            var guardado = Consultar(c => c.Usuarios.Find(idAjeno));
+            Assert.Equal(("USUARIO " + ajeno, false), (guardado.Nombre, guardado.Eliminado));
+            Assert.Equal(idDepto, Consultar(c => c.Usuarios.Find(idPropio).IdDepartamento));
+            Assert.Equal("/Home/Main", await Destino(ajeno, ajeno));
+            Assert.False(Consultar(c => c.Usuarios.Any(x => x.Clave == nuevo)));
         }
     }
 }
