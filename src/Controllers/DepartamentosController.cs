@@ -48,7 +48,7 @@ namespace SGI2.Controllers
             {
                 if (dr.Validate(vm.Departamento, out List<string> errores))
                 {
-                    vm.Departamento.Contraseña = Cifrado.CifradoTexto(vm.Departamento.Clave + "SGIV#3");
+                    vm.Departamento.Contraseña = LoginRepository.CifrarContraseña(vm.Departamento.Clave);
                     dr.Insert(vm.Departamento);
                     return RedirectToAction("Index");
                 }
@@ -169,7 +169,7 @@ namespace SGI2.Controllers
                 Departamento d = db.GetById(vm.Id);
                 if (d != null && !d.Eliminado)
                 {
-                    d.Contraseña = Cifrado.CifradoTexto(vm.Contraseña + "SGIV#3");
+                    d.Contraseña = LoginRepository.CifrarContraseña(vm.Contraseña);
                     db.Update(d);
                 }
                 return RedirectToAction("Index");

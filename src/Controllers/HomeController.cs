@@ -740,7 +740,7 @@ namespace SGI2.Controllers
                 var result = userRepo.GetById(IdUsuario);
                 if (result != null)
                 {
-                    result.Contraseña = Cifrado.CifradoTexto(password + "SGIV#3");
+                    result.Contraseña = LoginRepository.CifrarContraseña(password);
                     userRepo.Update(result);
                     ModelState.AddModelError("", "La contraseña ha sido cambiada exitosamente.");
                 }
@@ -752,7 +752,7 @@ namespace SGI2.Controllers
                 var result = depasRepo.GetById(IdUsuario);
                 if (result != null)
                 {
-                    result.Contraseña = Cifrado.CifradoTexto(password + "SGIV#3");
+                    result.Contraseña = LoginRepository.CifrarContraseña(password);
                     depasRepo.Update(result);
                     ModelState.AddModelError("", "La contraseña ha sido cambiada exitosamente.");
                 }

@@ -55,7 +55,7 @@ namespace SGI2.Controllers
                     return RedirectToAction("Index");
                 if (repository.Validate(u.Usuario, out List<string> errores))
                 {
-                    u.Usuario.Contraseña = Cifrado.CifradoTexto(u.Usuario.Clave + "SGIV#3");
+                    u.Usuario.Contraseña = LoginRepository.CifrarContraseña(u.Usuario.Clave);
                     u.Usuario.Eliminado = false;
 
                     repository.Insert(u.Usuario);
@@ -209,7 +209,7 @@ namespace SGI2.Controllers
                 var user = repository.GetById(u.Id);
                 if (user != null && EsDeMiDepartamento(user))
                 {
-                    user.Contraseña = Cifrado.CifradoTexto(password + "SGIV#3");
+                    user.Contraseña = LoginRepository.CifrarContraseña(password);
                     repository.Update(user);
                 }
                 return RedirectToAction("Index");

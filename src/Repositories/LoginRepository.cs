@@ -16,9 +16,14 @@ namespace SGI2.Repositories
         {
             Context = context;
         }
+        /// <summary>
+        /// La contraseña como se guarda y se compara al iniciar sesión.
+        /// </summary>
+        public static string CifrarContraseña(string contraseña) => Cifrado.CifradoTexto(contraseña + "SGIV#3");
+
         public List<Claim> IniciarSesion(string usuario, string contraseña)
         {
-            string cifrada = Cifrado.CifradoTexto(contraseña + "SGIV#3");
+            string cifrada = CifrarContraseña(contraseña);
 
             if (!Context.Departamentos.Any())
             {
