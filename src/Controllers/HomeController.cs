@@ -177,18 +177,8 @@ namespace SGI2.Controllers
                 {
                     return RedirectToAction("Main");
                 }
-                ViewBag.PuedeCargar = false;
+                ViewBag.PuedeCargar = PuedeCargar(documento);
                 var IdUsuario = Convert.ToInt32(User.Claims.FirstOrDefault(x => x.Type == "Id").Value);
-                if (User.IsInRole("Usuario"))
-                {
-                    if (documento.Usuario == IdUsuario)
-                        ViewBag.PuedeCargar = true;
-                }
-                if (User.IsInRole("Departamento"))
-                {
-                    if (documento.Departamento == IdUsuario || documento.IdDeptoAsigno == IdUsuario)
-                        ViewBag.PuedeCargar = true;
-                }
                 ViewBag.PuedeAutorizar = false;
                 if (User.IsInRole("Departamento") || User.IsInRole("Administrador"))
                 {
