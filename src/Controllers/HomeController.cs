@@ -171,8 +171,8 @@ namespace SGI2.Controllers
         {
             try
             {
-                var loginRepo = new EvidenciasCargadasRepository(Contexto);
-                var documento = loginRepo.GetByUsuarioByLlave(llave);
+                var documentoRepo = new EvidenciasCargadasRepository(Contexto);
+                var documento = documentoRepo.GetByUsuarioByLlave(llave);
                 if (documento == null)
                 {
                     return RedirectToAction("Main");
@@ -271,9 +271,9 @@ namespace SGI2.Controllers
                 var reportesRepo = new ReportesCumplimiento(Contexto, Cache);
                 var evidenciasRepo = new EvidenciasRepository(Contexto);
 
-                var cumplimineto = reportesRepo.GetByUsuarioPeriodo(vm.IdUsuario, vm.IdPeriodo).ToList();
+                var cumplimiento = reportesRepo.GetByUsuarioPeriodo(vm.IdUsuario, vm.IdPeriodo).ToList();
 
-                var evidencias_cumplimiento = cumplimineto.GroupBy(x => x.IdEvidencia);
+                var evidencias_cumplimiento = cumplimiento.GroupBy(x => x.IdEvidencia);
 
                 List<MainCumplimientoEvidenciaViewModel> evidencias = new List<MainCumplimientoEvidenciaViewModel>();
 
@@ -610,9 +610,9 @@ namespace SGI2.Controllers
                 var reportesRepo = new ReportesCumplimiento(Contexto, Cache);
                 var evidenciasRepo = new EvidenciasRepository(Contexto);
 
-                var cumplimineto = reportesRepo.GetByUsuarioPeriodo(vm.IdUsuario, vm.IdPeriodo).ToList();
+                var cumplimiento = reportesRepo.GetByUsuarioPeriodo(vm.IdUsuario, vm.IdPeriodo).ToList();
 
-                var evidencias_cumplimiento = cumplimineto.GroupBy(x => x.IdEvidencia);
+                var evidencias_cumplimiento = cumplimiento.GroupBy(x => x.IdEvidencia);
 
                 List<MainCumplimientoEvidenciaViewModel> evidencias = new List<MainCumplimientoEvidenciaViewModel>();
 
@@ -651,8 +651,8 @@ namespace SGI2.Controllers
         {
             try
             {
-                var loginRepo = new EvidenciasCargadasRepository(Contexto);
-                var documento = loginRepo.GetById(id);
+                var documentoRepo = new EvidenciasCargadasRepository(Contexto);
+                var documento = documentoRepo.GetById(id);
                 if (documento != null && !PuedeCargar(documento))
                     return Ok("No tiene permiso para cambiar este documento.");
                 if (documento != null)
@@ -669,14 +669,14 @@ namespace SGI2.Controllers
                     newDocument.Close();
                     documento.Url = url;
                     documento.Estado = "Por revisar";
-                    loginRepo.Update(documento);
+                    documentoRepo.Update(documento);
                     var h = new Evidenciahistorial()
                     {
                         Estado = "Por revisar",
                         Fecha = DateTime.Now,
                         IdEvidencia = id
                     };
-                    loginRepo.Insert(h);
+                    documentoRepo.Insert(h);
                 }
                 return Ok(true);
             }

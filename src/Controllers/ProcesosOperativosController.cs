@@ -24,11 +24,11 @@ namespace SGI2.Controllers
         {
             var vm = new ProcesoEstategicoConOperativosViewModel();
             var repository = new ProcesosEstrategicosRepository(context);
-            var procesoEstrategico = repository.GetByProcesoEstraticoOperativos(id);
+            var procesoEstrategico = repository.GetByProcesoEstrategicoOperativos(id);
 
             vm.IdProcEst = procesoEstrategico.Id;
             vm.NombreProcEst = procesoEstrategico.Nombre;
-            vm.ProcesosOpertivos = procesoEstrategico.Procesooperativos;
+            vm.ProcesosOperativos = procesoEstrategico.Procesooperativos;
             return View(vm);
         }
 

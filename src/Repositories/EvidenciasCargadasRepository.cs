@@ -24,35 +24,35 @@ namespace SGI2.Repositories
         {
             // The query is returned unexecuted. It runs when enumerated, so the context must still
             // be alive then.
-            var eviciascargadas =
+            var evidenciascargadas =
                 Context.Evidenciascargadas.Include(x => x.IdDeptoAsignoNavigation)
                     .Include(x => x.IdEvidenciaNavigation)
                     .ThenInclude(x => x.IdProcesoNavigation)
                     .Include(x => x.Evidenciahistorials)
                     .Where(x => x.Usuario == usuario && x.Periodo == periodo);
 
-            return eviciascargadas;
+            return evidenciascargadas;
         }
 
         public Evidenciascargada GetByUsuarioIdEvidencia(int usuario, int iddocumento)
         {
             // Returns null when the row exists but belongs to another user.
-            var eviciascargadas =
+            var evidenciascargadas =
                 Context.Evidenciascargadas.Include(x => x.DepartamentoNavigation)
                 .Include(x => x.IdEvidenciaNavigation)
                     .ThenInclude(x => x.IdProcesoNavigation)
                     .FirstOrDefault(x => x.Usuario == usuario && x.Id == iddocumento);
 
-            return eviciascargadas;
+            return evidenciascargadas;
         }
 
         public Evidenciascargada GetByUsuarioByLlave(string llave)
         {
             // Returns null when no row has this key.
-            var eviciascargadas =
+            var evidenciascargadas =
                 Context.Evidenciascargadas.Include(x => x.IdEvidenciaNavigation).ThenInclude(x => x.IdProcesoNavigation).Include(x => x.Evidenciahistorials).Include(x => x.Comentarios).ThenInclude(x => x.IdUsuarioNavigation).Include(x => x.Comentarios).ThenInclude(x=>x.IdDepartamentoNavigation).Include(x => x.DepartamentoNavigation).Include(x => x.UsuarioNavigation).FirstOrDefault(x =>  x.Llave == llave);
 
-            return eviciascargadas;
+            return evidenciascargadas;
         }
 
         public string GetAutorizado(int idEvidencia, int periodo, int departamento)
@@ -169,16 +169,16 @@ namespace SGI2.Repositories
             // afterwards.
             vm.Evidencias.RemoveAll(x => string.IsNullOrWhiteSpace(x.Descripcion) && x.Fecha == null);
 
-            foreach (var membership in vm.Evidencias)
+            foreach (var evidencia in vm.Evidencias)
             {
-                if (string.IsNullOrWhiteSpace(membership.Descripcion) && membership.Fecha != null)
+                if (string.IsNullOrWhiteSpace(evidencia.Descripcion) && evidencia.Fecha != null)
                 {
                     errores.Add("Especifique la descripción de la evidencia que se va a asignar.");
                     // Only the first half-filled row is reported.
                     break;
                 }
 
-                if (!string.IsNullOrWhiteSpace(membership.Descripcion) && membership.Fecha == null)
+                if (!string.IsNullOrWhiteSpace(evidencia.Descripcion) && evidencia.Fecha == null)
                 {
                     errores.Add("Especifique la fecha de entrega de la evidencia que se va a asignar.");
                     break;

@@ -83,7 +83,7 @@ namespace SGI2.Repositories
         {
             return Context.Procesosestrategicos.FirstOrDefault(x => x.Id == id && x.Eliminado == false);
         }
-        public Procesosestrategico GetByProcesoEstraticoOperativos(int id)
+        public Procesosestrategico GetByProcesoEstrategicoOperativos(int id)
         {
             return Context.Procesosestrategicos
                 .Include(x => x.Procesooperativos)

@@ -38,10 +38,7 @@ namespace SGI2.Models.ViewModels
     public class InformacionViewModel
     {
         public int Id { get; set; }
-        /// <summary>
-        /// Bound by this name, so views and mappings must use it as it stands.
-        /// </summary>
-        public string Docuemnto { get; set; }
+        public string Documento { get; set; }
         public string Evidencia { get; set; }
     }
 
@@ -52,6 +49,6 @@ namespace SGI2.Models.ViewModels
     {
         public int IdProcEst { get; set; }
         public string NombreProcEst { get; set; }
-        public IEnumerable<Procesooperativo> ProcesosOpertivos { get; set; }
+        public IEnumerable<Procesooperativo> ProcesosOperativos { get; set; }
     }
 }
