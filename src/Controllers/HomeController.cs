@@ -388,7 +388,7 @@ namespace SGI2.Controllers
                 var documento = documentoRepo.GetEvidenciaById(id);
                 if (documento == null)
                     return Ok("No se encontro el documento.");
-                documento.Estado = "Autorizado";
+                documento.Estado = Estados.Autorizado;
                 var h = new Evidenciahistorial()
                 {
                     Estado = documento.Estado,
@@ -452,7 +452,7 @@ namespace SGI2.Controllers
 
                 if (documento == null)
                     return Ok("No se encontro el documento.");
-                documento.Estado = "No autorizado";
+                documento.Estado = Estados.NoAutorizado;
                 var h = new Evidenciahistorial()
                 {
                     Estado = documento.Estado,
@@ -523,7 +523,7 @@ namespace SGI2.Controllers
                 }
 
                 documento.Url = "";
-                documento.Estado = "Por cargar";
+                documento.Estado = Estados.PorCargar;
                 var h = new Evidenciahistorial()
                 {
                     Estado = documento.Estado,
@@ -668,11 +668,11 @@ namespace SGI2.Controllers
                     file1.CopyTo(newDocument);
                     newDocument.Close();
                     documento.Url = url;
-                    documento.Estado = "Por revisar";
+                    documento.Estado = Estados.PorRevisar;
                     documentoRepo.Update(documento);
                     var h = new Evidenciahistorial()
                     {
-                        Estado = "Por revisar",
+                        Estado = Estados.PorRevisar,
                         Fecha = DateTime.Now,
                         IdEvidencia = id
                     };

@@ -133,7 +133,7 @@ namespace SGI2.Controllers
                                 Tipo = "archivo",
                                 IdDeptoAsigno = idDepto,
                                 Descripcion = e.Descripcion,
-                                Estado = "Por cargar",
+                                Estado = Estados.PorCargar,
                                 FechaProgramada = e.Fecha.Value,
                                 Url = ""
                             };
@@ -262,7 +262,7 @@ namespace SGI2.Controllers
                     IdDeptoAsigno = idDepto,
                     Usuario = null,
                     Descripcion = ev.GetDescripcionEvidencia(id),
-                    Estado = "Por revisar",
+                    Estado = Estados.PorRevisar,
                     FechaProgramada = periodo.Final,
                     Url = ""
                 };
@@ -277,12 +277,12 @@ namespace SGI2.Controllers
                     file1.CopyTo(fs);
                     fs.Close();
                     ec.Url = filepath;
-                    ec.Estado = "Por revisar";
+                    ec.Estado = Estados.PorRevisar;
                     ev.Update(ec);
 
                     Evidenciahistorial historial = new Evidenciahistorial()
                     {
-                        Estado = "Por revisar",
+                        Estado = Estados.PorRevisar,
                         Fecha = DateTime.Now,
                         IdEvidencia = ec.Id
                     };

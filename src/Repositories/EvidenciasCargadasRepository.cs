@@ -62,7 +62,7 @@ namespace SGI2.Repositories
             // Both counts run as separate queries over the same filter. For example, 3 authorized
             // rows out of 5 gives "3 de 5". A row matches if the department either assigned it or
             // owns it.
-            return string.Format("{0} de {1}", q.Count(x => x == "Autorizado"), q.Count());
+            return string.Format("{0} de {1}", q.Count(x => x == Estados.Autorizado), q.Count());
         }
         public int GetPorRevisar(int idEvidencia, int periodo, int departamento)
         {
