@@ -84,7 +84,6 @@ public static class Cifrado
         {
             s.Append(b.ToString("x2").ToLower());
         }
-        var password = s.ToString();
-        return password;
+        return s.ToString();
     }
 }

@@ -93,8 +93,7 @@ namespace SGI2.Controllers
             try
             {
                 EmailHelper email = new EmailHelper(context);
-                string html;
-                html = await this.RenderViewAsync("PlantillaPrueba", null);
+                string html = await this.RenderViewAsync("PlantillaPrueba", null);
                 html = html.Replace("###MENSAJE###", mensaje);
 
                 email.SendPrueba(correo, html, "Prueba de envio de correo");

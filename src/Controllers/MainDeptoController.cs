@@ -247,8 +247,7 @@ namespace SGI2.Controllers
                     idper = HttpContext.Session.GetInt32("idperiodo").Value;
                 else
                 {
-                    var p = Convert.ToInt32(User.Claims.Where(x => x.Type == "Periodo").FirstOrDefault().Value);
-                    idper = p;
+                    idper = Convert.ToInt32(User.Claims.Where(x => x.Type == "Periodo").FirstOrDefault().Value);
                 }
                 var periodo = pr.GetById(idper);
                 if (!new ConfiguracionRepository(Context).ExtensionPermitida(file1.FileName))

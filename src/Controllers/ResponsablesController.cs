@@ -72,8 +72,7 @@ namespace SGI2.Controllers
 
                     if (!item.Responsable)
                     {
-                        var valor = responsables.Any(x => x.IdDepartamento == item.Id);
-                        if (valor)
+                        if (responsables.Any(x => x.IdDepartamento == item.Id))
                         {
                             Responsable res = responsables.FirstOrDefault(x => x.IdDepartamento == item.Id && x.IdEvidencia == vm.IdEvidencia);
                             repository.Delete(res);

@@ -50,9 +50,6 @@ namespace SGI2.Repositories
             List<EvidenciaCumplimiento> evidencias = new List<EvidenciaCumplimiento>();
 
             int DiasPeriodo = DiasDelPeriodo(pr.Inicio, pr.Final, pr.Id);
-            // Period days per percent point, e.g. 200 days gives 2.0.
-            double pV = DiasPeriodo / 100d;
-            double pMensual = 100d / DiasPeriodo;
                   
             List<Evidenciascargada> eCs = Context.Evidenciascargadas.Include(x=>x.IdDeptoAsignoNavigation).Where(x => x.Periodo == periodo && x.Usuario == idusuario).Select(x=> new Evidenciascargada{Id = x.Id,IdEvidencia = x.IdEvidencia, Descripcion = x.Descripcion, IdDeptoAsigno = x.IdDeptoAsigno, Estado = x.Estado, FechaProgramada = x.FechaProgramada, Llave = x.Llave}).ToList();
             List<Evidenciahistorial> evd = Context.Evidenciahistorials.Where(x=>x.IdEvidenciaNavigation.Periodo == periodo && x.IdEvidenciaNavigation.Usuario== idusuario && x.Estado != Estados.PorCargar ).OrderBy(x => x.Id).ToList();
